@@ -421,6 +421,10 @@ namespace Autodesk.Aec.PropertyManagement
             if (props != null)
                 return props;
 
+            props = ClassificationCollectionObjectProperties.createProperties(subObject, strName, this);
+            if (props != null)
+                return props;
+
             props = CollectionObjectProperties.createProperties(subObject, strName, this);
             if (props != null)
                 return props;

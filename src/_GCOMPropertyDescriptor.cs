@@ -67,6 +67,24 @@ public class _GCOMPropertyDescriptor<TTYPE, TINTEROPTYPE> : SimplePropertyDescri
   }
 
   //*
+  //* Reads the property from a TTYPE object's COM object; any other object gives null. A failing
+  //* read gives null when exceptions are ignored.
+  //*
+  public virtual object getPropertyValue(object obj)
+  {
+    if (!(obj is TTYPE))
+      return null;
+    try
+    {
+      return getValueInterop(((TTYPE)obj).AcadObject);
+    }
+    catch when (m_ignoreExceptions)
+    {
+      return null;
+    }
+  }
+
+  //*
   //* Returns the supported class type for the type of descriptor.
   //*
   public Type supportedClassType()
