@@ -115,14 +115,3 @@ namespace AecPropertyManagement.Tests
         }
     }
 }
-
-namespace AecPropertyManagement.Tests.DatabaseServices
-{
-    /// <summary>
-    /// A drawing type of the tests' own, with one property of its own and the ones it inherits.
-    /// </summary>
-    public class Wall : Geo
-    {
-        public double Height { get; set; }
-    }
-}
