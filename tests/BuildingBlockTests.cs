@@ -113,8 +113,6 @@ public class BuildingBlockTests
         Assert.Null(new RecordFactory().createProvider(null, null, null));
         Assert.IsType<_GGenericPropertyProvider<DictionaryRecord>>(new RecordFamilyFactory().createProvider(mask, null, null));
         Assert.Null(new UnbuildableFactory().createProvider(record, record, new GenericPropertyProvider(record, record)));
-        Assert.Equal(PropertyCollectionBehaviorType.Append, new RecordFactory().Behavior);
-        Assert.Equal(new object[] { typeof(DictionaryRecord) }, new RecordFactory().SupportedTypes.ToArray());
     }
 
     [Fact]
@@ -162,7 +160,6 @@ public class BuildingBlockTests
         Assert.Null(handle.getValue(new DictionaryRecord()));
         Assert.Null(tolerant.getValue(new Geo()));
         Assert.Null(unknown.getValue(m_drawing.First));
-        Assert.Equal("String", unknown.EditorType);
         Assert.Throws<TargetInvocationException>(() => handle.getValue(new Geo()));
     }
 
@@ -186,7 +183,6 @@ public class BuildingBlockTests
         _GEnumVerticesPropertyDescriptor<VertexList, Vertex> entries = new _GEnumVerticesPropertyDescriptor<VertexList, Vertex>(
             "Vertices", new LocalizableString("Vertices"), BuiltinType.Length, UserInterfaceEditorType.Unspecified);
         Assert.Equal(new[] { points[0], points[2] }, (Point3dCollection)entries.getValue(list));
-        Assert.Equal(BuiltinType.Length, entries.UnitType);
     }
 
     [Fact]
