@@ -112,15 +112,15 @@ namespace Autodesk.Aec.PropertyManagement
         #region Types and values
 
         /// <summary>
-        /// A framework type, in the System namespace or below. Null counts too, so that a walk up a
-        /// class chain ends.
+        /// A framework type of the System namespace itself; collections below it are compared item by
+        /// item. Null counts too, so that a walk up a class chain ends.
         /// </summary>
         public static bool isSystemType(Type type)
         {
             if (type == null)
                 return true;
             string ns = type.Namespace;
-            return ns != null && (ns == "System" || ns.StartsWith("System.", StringComparison.Ordinal));
+            return ns == "System";
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace Autodesk.Aec.PropertyManagement
 
         /// <summary>
         /// Replaces both values by their compare state: Same or Different where both objects
-        /// exist, else what each side holds.
+        /// exist, else what each side holds. A nested provider on side one holds both sides' values.
         /// </summary>
         public static void handleCompareState(bool exists1, bool exists2, bool equivalent, ref object value1, ref object value2)
         {
@@ -221,8 +221,8 @@ namespace Autodesk.Aec.PropertyManagement
                 value1 = value2 = equivalent ? "Same" : "Different";
                 return;
             }
+            value2 = getCompareStateAsString(exists2, value2 != null || value1 is IPropertyProvider);
             value1 = getCompareStateAsString(exists1, value1 != null);
-            value2 = getCompareStateAsString(exists2, value2 != null);
         }
 
         #endregion

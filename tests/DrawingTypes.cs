@@ -32,6 +32,14 @@ namespace AecPropertyManagement.Tests.DatabaseServices
         }
     }
 
+    /// <summary>
+    /// Holds its names in a plain list.
+    /// </summary>
+    public class Roster : DBObject
+    {
+        public List<string> Names { get; set; } = new List<string>();
+    }
+
     public class DisposableList : List<string>, IDisposable
     {
         public bool Disposed;

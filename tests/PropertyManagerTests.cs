@@ -1,6 +1,7 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Aec.DatabaseServices;
 using Autodesk.Aec.PropertyManagement;
+using AecPropertyManagement.Tests.DatabaseServices;
 using ObjectId = Autodesk.AutoCAD.DatabaseServices.ObjectId;
 
 namespace AecPropertyManagement.Tests;
@@ -142,6 +143,7 @@ public class PropertyManagerTests
     public void IncludeNoPropertiesCarriesACompareStateInPlaceOfTheValue()
     {
         storedGeoProperty("Length").CompareType = CompareType.Include_NoProperties;
+        storedGeoProperty("Classifications").CompareType = CompareType.Include_NoProperties;
 
         AutocadPropertyProvider pair = new PropertyManager().getProperties(m_drawing.FirstId, m_drawing.SecondId);
         pair.collectProperties();
@@ -152,6 +154,26 @@ public class PropertyManagerTests
         Assert.Equal("Different", pair.objectPropertiesAt(1).getValue(descriptor(pair, "Length")));
         Assert.Equal("Present", oneSided.objectPropertiesAt(0).getValue(descriptor(oneSided, "Length")));
         Assert.Equal("Missing", oneSided.objectPropertiesAt(1).getValue(descriptor(oneSided, "Length")));
+
+        // A complex value is held by the nested provider on side one, whichever side it came from.
+        AutocadPropertyProvider mirrored = new PropertyManager().getProperties(ObjectId.Null, m_drawing.SecondId);
+        mirrored.collectProperties();
+        Assert.Equal("Missing", mirrored.objectPropertiesAt(0).getValue(descriptor(mirrored, "Classifications")));
+        Assert.Equal("Present", mirrored.objectPropertiesAt(1).getValue(descriptor(mirrored, "Classifications")));
+    }
+
+    [Fact]
+    public void ListsAreComparedItemByItem()
+    {
+        ObjectId firstId = m_drawing.Database.AddDBObject(new Roster { Names = { "a", "b" } });
+        m_drawing.Run("Report", firstId);
+        CacheManager.clearAll();
+
+        AutocadPropertyProvider provider = new PropertyManager().getProperties(firstId, m_drawing.Database.AddDBObject(new Roster { Names = { "a", "b" } }));
+        provider.collectProperties();
+
+        Assert.True(provider.arePropertiesEquivalent());
+        Assert.IsType<CollectionPropertyProvider>(provider.objectPropertiesAt(0).getValue(descriptor(provider, "Names")));
     }
 
     [Fact]
