@@ -129,15 +129,15 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             object prop1Value = null;
             object prop2Value = null;
             try {
-                // A getter that throws leaves one or both values null; the empty catch swallows it
-                // and the result is still reported below.
+                // A getter that throws leaves both values null, so the property is reported as an
+                // exception below.
                 prop1Value = obj1.GetType().InvokeMember(name, BindingFlags.GetProperty, null, obj1, null);
                 prop2Value = obj2.GetType().InvokeMember(name, BindingFlags.GetProperty, null, obj2, null);
-                // Only values of system types are compared. Any other value skips the rest of the
-                // loop, so no same or different line is written for it. If the first value is
-                // null, GetType throws here, the catch swallows it, and the property is still
-                // reported below.
-                if (!PropertyUtilities.isSystemType(prop1Value.GetType()))
+                // Only values of system types and a StyleId are compared. Any other value skips the
+                // rest of the loop, so no same or different line is written for it. If the first
+                // value is null, GetType throws here, the catch swallows it, and the property is
+                // still reported below.
+                if (name != "StyleId" && !PropertyUtilities.isSystemType(prop1Value.GetType()))
                 {
                     continue;
                 }
@@ -149,9 +149,12 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
                 }
             }
             catch {
+                if (prop2Value == null) {
+                    prop1Value = null;
+                }
             }
-            // Both values null means neither getter produced a value, most often because the first
-            // InvokeMember threw, so this case is reported as an exception rather than as equal.
+            // Both values null means neither getter produced a value, most often because a getter
+            // threw, so this case is reported as an exception rather than as equal.
             if (prop1Value == null && prop2Value == null) {
                 ed.WriteMessage("{0}: {1}: exception.\n", type.Name, name);
             } else if (object.Equals(prop1Value, prop2Value)) {
@@ -183,7 +186,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
 
         public void Write(System.Type type) {
             // FileMode.Create truncates an existing file, so each run replaces the earlier export.
-            FileStream fs = new FileStream(m_filename, FileMode.Create);
+            using FileStream fs = new FileStream(m_filename, FileMode.Create);
             // Enumerations and classes are serialized with different root descriptor types.
             if (ClassValidator.isEnumeration(type)) {
                 EnumerationDescriptor enumDescriptor = new EnumerationDescriptor(type);
@@ -249,8 +252,8 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
         MethodInfo[] methodInfo = null;
         PropertyInfo[] propertyInfo = null;
         // For Interop types, members declared on the first interface are kept unless a member of
-        // the same name is declared on the second. The array size is the difference of the counts:
-        // 30 methods against 12 gives 18 slots.
+        // the same name is declared on the second, if there is one. The arrays have a slot for
+        // every member of the first interface; the slots left over stay null.
         if (baseType.FullName.IndexOf("Interop") != -1) {
             Type[] interfaces = baseType.GetInterfaces();
             // A type with no interfaces has nothing to split, so nothing is exported for it.
@@ -260,11 +263,11 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             MethodInfo[] interfaceMethods = interfaces[0].GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
             PropertyInfo[] interfaceProperties = interfaces[0].GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
             
-            MethodInfo[] acdbMethods = interfaces[1].GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
-            PropertyInfo[] acdbProperties = interfaces[1].GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
+            MethodInfo[] acdbMethods = interfaces.Length > 1 ? interfaces[1].GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance) : new MethodInfo[0];
+            PropertyInfo[] acdbProperties = interfaces.Length > 1 ? interfaces[1].GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance) : new PropertyInfo[0];
 
             int index = 0;
-            int size = interfaceMethods.Length - acdbMethods.Length;
+            int size = interfaceMethods.Length;
             methodInfo = new MethodInfo[size];
             for (int i=0; i<interfaceMethods.Length; i++) {
                 bool found = false;
@@ -280,7 +283,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             }
            
             index = 0;
-            size = interfaceProperties.Length - acdbProperties.Length;
+            size = interfaceProperties.Length;
             propertyInfo = new PropertyInfo[size];
             for (int i = 0; i < interfaceProperties.Length; i++) {
                 bool found = false;
@@ -311,6 +314,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             throw e;
         }
         catch (Exception e) {
+            ed.WriteMessage("{0}\n", e.Message);
         }
 
     }
@@ -340,6 +344,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             Reporter(assembly);
             trans.Commit();
         } catch (Exception ex) {
+            ed.WriteMessage(ex.Message);
             trans.Abort();
         } finally {
             trans.Dispose();
@@ -363,11 +368,12 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
         try {
             string assemblyFile = pr.StringResult;
             // LoadFile loads exactly the given file. Any failure while loading or reporting is
-            // aborted without a message.
+            // echoed and aborted.
             Assembly assembly = Assembly.LoadFile(assemblyFile);
             Reporter(assembly);
             trans.Commit();
         } catch (Exception ex) {
+            ed.WriteMessage(ex.Message);
             trans.Abort();
         } finally {
             trans.Dispose();
@@ -397,6 +403,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             ReverseReporter(assembly);
             trans.Commit();
         } catch (Exception ex) {
+            ed.WriteMessage(ex.Message);
             trans.Abort();
         } finally {
             trans.Dispose();
@@ -435,14 +442,17 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
         PropertyInfo[] propertyInfo = null;
         if (baseType.FullName.IndexOf("Interop") != -1) {
             Type[] interfaces = baseType.GetInterfaces();
+            if (interfaces.Length == 0) {
+                return;
+            }
             MethodInfo[] interfaceMethods = interfaces[0].GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
             PropertyInfo[] interfaceProperties = interfaces[0].GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
 
-            MethodInfo[] acdbMethods = interfaces[1].GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
-            PropertyInfo[] acdbProperties = interfaces[1].GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
+            MethodInfo[] acdbMethods = interfaces.Length > 1 ? interfaces[1].GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance) : new MethodInfo[0];
+            PropertyInfo[] acdbProperties = interfaces.Length > 1 ? interfaces[1].GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance) : new PropertyInfo[0];
 
             int index = 0;
-            int size = interfaceMethods.Length - acdbMethods.Length;
+            int size = interfaceMethods.Length;
             methodInfo = new MethodInfo[size];
             for (int i = 0; i < interfaceMethods.Length; i++) {
                 bool found = false;
@@ -458,7 +468,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             }
 
             index = 0;
-            size = interfaceProperties.Length - acdbProperties.Length;
+            size = interfaceProperties.Length;
             propertyInfo = new PropertyInfo[size];
             for (int i = 0; i < interfaceProperties.Length; i++) {
                 bool found = false;
@@ -478,7 +488,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
         string overrideFolder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Reverse_Properties");
         string xmlFilename = string.Format(@"{0}.{1}.reverse.xml", baseType.Namespace, baseType.Name);
         string xmlFullPath = System.IO.Path.Combine(overrideFolder, xmlFilename);
-        FileStream fs = new FileStream(xmlFullPath, FileMode.Create);
+        using FileStream fs = new FileStream(xmlFullPath, FileMode.Create);
 
         if (ClassValidator.isEnumeration(baseType)) {
             EnumerationDescriptor enumDescriptor = new EnumerationDescriptor(baseType);
@@ -614,8 +624,10 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             }
             trans.Commit();
         } catch (ReflectionTypeLoadException e) {
+            ed.WriteMessage(e.Message);
             trans.Abort();
         } catch (Exception ex) {
+            ed.WriteMessage(ex.Message);
             trans.Abort();
         } finally {
             trans.Dispose();
@@ -661,6 +673,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
                     t2.Abort();
                 } finally {
                     dbObj.Dispose();
+                    t2.Dispose();
                 }
             }
             oldTime = DateTime.Now - start;

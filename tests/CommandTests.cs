@@ -34,7 +34,9 @@ namespace AecPropertyManagement.Tests
 
             string output = drawing.Run("Compare", drawing.FirstId, drawing.SecondId);
 
-            Assert.Equal("First object: Second object: Geo: Description: same.\nGeo: Length: different.\nGeo: Locked: same.\n", output);
+            // The style that StyleId names is compared before the StyleId line itself.
+            Assert.Equal("First object: Second object: Geo: Description: same.\nGeo: Length: different.\nGeo: Locked: same.\n"
+                + "DictionaryRecord: Description: same.\nDictionaryRecord: Name: same.\nGeo: StyleId: same.\n", output);
         }
 
         [Fact]
@@ -47,7 +49,9 @@ namespace AecPropertyManagement.Tests
             var secondId = drawing.Database.AddDBObject(second);
             drawing.Run("Report", firstId);
 
-            Assert.Equal("First object: Second object: Wall: Height: same.\nWall: Description: exception.\nWall: Length: different.\nWall: Locked: same.\n",
+            // Walls without a style: opening the null style ids fails, and the failure is echoed.
+            Assert.Equal("First object: Second object: Wall: Height: same.\nWall: Description: exception.\nWall: Length: different.\nWall: Locked: same.\n"
+                + "NullObjectIdWall: StyleId: same.\n",
                 drawing.Run("Compare", firstId, secondId));
             Assert.Equal("First object: Second object: ", drawing.Run("Compare", drawing.FirstId, drawing.MaskId));
             Assert.Equal("First object: ", drawing.Run("Compare", ""));
@@ -65,6 +69,12 @@ namespace AecPropertyManagement.Tests
             Assert.Contains("Documenting DictionaryRecord...\n", output);
             Assert.True(File.Exists(storage));
             Assert.Equal("Enter full path and assembly name: Invalid input", drawing.Run("ReportByAssembly"));
+
+            // An Interop type with a single interface is documented like the others.
+            string interop = PropertyUtilities.getStorageName(typeof(InteropRecord));
+            File.Delete(interop);
+            drawing.Run("ReportByAssembly", typeof(InteropRecord).Assembly.Location);
+            Assert.True(File.Exists(interop));
         }
 
         [Fact]

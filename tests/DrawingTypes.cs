@@ -13,6 +13,13 @@ namespace AecPropertyManagement.Tests.DatabaseServices
     }
 
     /// <summary>
+    /// A drawing type named as an Interop type, with the one interface that every drawing object has.
+    /// </summary>
+    public class InteropRecord : DBObject
+    {
+    }
+
+    /// <summary>
     /// Hands out a new collection of its names on every read, for the comparison to dispose.
     /// </summary>
     public class Rack : DBObject
