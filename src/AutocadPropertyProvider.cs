@@ -190,6 +190,7 @@ namespace Autodesk.Aec.PropertyManagement
 			}
 			catch
 			{
+				success = false;
 				PropertyUtilities.abort ( trans2 );
 				PropertyUtilities.abort ( trans1 );
 			}

@@ -444,7 +444,7 @@ namespace Autodesk.Aec.PropertyManagement
         {
             // Throws when no stored file exists. ClassType is not serialized, so the type is
             // restored from the argument after reading.
-            FileStream file = new FileStream(
+            using FileStream file = new FileStream(
             PropertyUtilities.getStorageName(type),
                 FileMode.Open,
                 FileAccess.Read);

@@ -262,7 +262,7 @@ namespace Autodesk.Aec.PropertyManagement
                 if (index < 0)
                     return true;
                 PropertyProxy mixin = m_excludedProperties.DefaultProperties[index] as PropertyProxy;
-                return true;
+                return false;
             }
             return false;
         }
@@ -344,7 +344,7 @@ namespace Autodesk.Aec.PropertyManagement
             validator = new ClassValidator();
             try
             {
-                FileStream file = new FileStream(
+                using FileStream file = new FileStream(
                         filename("Properties"),
                         FileMode.Open);
                 XmlSerializer xs = new XmlSerializer(typeof(ClassValidator));

@@ -56,7 +56,7 @@ namespace Autodesk.Aec.PropertyManagement
 
 		private bool isDefinition(Type type)
 		{
-			return type.IsSubclassOf(typeof(MaskBlockDefinition)) || type.IsSubclassOf(typeof(MultiViewBlockDefinition));
+			return typeof(MaskBlockDefinition).IsAssignableFrom(type) || typeof(MultiViewBlockDefinition).IsAssignableFrom(type);
 		}
 
 		internal static CollectionObjectProperties createProperties(object subObject, string strName, PropertiesBase parent)

@@ -173,7 +173,7 @@ namespace Autodesk.Aec.PropertyManagement
 				}
 			}
 
-			if (classInfo == null && m_obj != null)
+			if (classInfo == null && m_obj != null && Parent != null)
 			{
 				// Falls back to the owner's descriptor, so that the property named after this
 				// collection can be found there.

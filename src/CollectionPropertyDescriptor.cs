@@ -51,12 +51,12 @@ namespace Autodesk.Aec.PropertyManagement
 		{
 			get
 			{
-				// A descriptor created with the parameterless constructor still has a null name
-				// field here. Only the indexed constructors set it through the setter.
-				if (m_localName.Length == 0)
+				// A descriptor created with the parameterless constructor has no name, index or
+				// collection yet; only the indexed constructors set the name through the setter.
+				if (string.IsNullOrEmpty(m_localName))
 				{
 					// Example: a List at index 2 gets the label "*List`1 3".
-					m_localName = string.Format("*{0} {1}", m_parentCollection.GetType().Name, (m_index + 1));
+					m_localName = string.Format("*{0} {1}", m_parentCollection?.GetType().Name, (m_index + 1));
 				}
 				return m_localName;
 			}
@@ -70,7 +70,7 @@ namespace Autodesk.Aec.PropertyManagement
 		{
 			get
 			{
-				if (m_localDescription.Length == 0)
+				if (string.IsNullOrEmpty(m_localDescription))
 				{
 					m_localDescription = "*" + DisplayName; 
 				}
@@ -168,6 +168,7 @@ namespace Autodesk.Aec.PropertyManagement
 				{
 					IEnumerable enumObj = obj as IEnumerable;
 					IEnumerator enumIter = enumObj.GetEnumerator();
+					using IDisposable disposableIter = enumIter as IDisposable;
 					int nIndex = 0;
 					bool gotObj = false;
 					while (enumIter.MoveNext())

@@ -188,9 +188,8 @@ namespace Autodesk.Aec.PropertyManagement
 
             if ( factoryToRegister != null )
             {
-              // The container holds the first created instance for every supported type, so all
-              // types share that one factory object.
-              theList.Add ( new FactoryContainer ( providerFactory, behaviorType ) );
+              // Each supported type gets its own factory instance.
+              theList.Add ( new FactoryContainer ( factoryToRegister, behaviorType ) );
             }
             else
             {
@@ -398,6 +397,8 @@ namespace Autodesk.Aec.PropertyManagement
             {
               // use it!
               IPropertyProvider  customProvider = container.Factory.createProvider ( object1, object2, parent );
+              if ( customProvider == null )
+                continue;
               customProvider.Behavior = container.Behavior;
               return customProvider;
             }

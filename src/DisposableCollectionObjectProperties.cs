@@ -21,11 +21,6 @@ public class DisposableCollectionObjectProperties : CollectionObjectProperties, 
   {
   }
 
-  ~DisposableCollectionObjectProperties()
-  {
-    Dispose();
-  }
-
   public void Dispose()
   {
     // Get rid of the PropertyValue object FIRST!

@@ -67,10 +67,6 @@ public class DisposableCollectionPropertyProvider : CollectionPropertyProvider, 
     }
   }
 
-  ~DisposableCollectionPropertyProvider()
-  {
-    Dispose();
-  }
   public void Dispose()
   {
     // The second holder is disposed before the first. Both fields are nulled, so a repeated

@@ -74,7 +74,7 @@ public class EnumerationDescriptor : EnumerationItemDescriptor
   public static EnumerationDescriptor read(Type type)
   {
     // FileMode.Open throws when no stored file exists for the type.
-    FileStream fs = new FileStream(PropertyUtilities.getStorageName(type), FileMode.Open, FileAccess.Read);
+    using FileStream fs = new FileStream(PropertyUtilities.getStorageName(type), FileMode.Open, FileAccess.Read);
 
     XmlSerializer xs = new XmlSerializer(typeof(EnumerationDescriptor));
     EnumerationDescriptor result = new EnumerationDescriptor();

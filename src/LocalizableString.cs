@@ -206,7 +206,7 @@ namespace Autodesk.Aec.PropertyManagement
 
                 bool loaded = true;
                 // A library already loaded is used and left loaded. A library loaded here as a
-                // data file is freed only after the string has been read successfully.
+                // data file is freed once the string has been read, or failed to be read.
                 IntPtr hModule = GetModuleHandle(strResourceName);
                 if (hModule == System.IntPtr.Zero) 
                 {
@@ -229,6 +229,8 @@ namespace Autodesk.Aec.PropertyManagement
                 {
                     int retCode = Marshal.GetLastWin32Error();
                     string errMessage = new System.ComponentModel.Win32Exception(retCode).Message;
+                    if (!loaded)
+                        FreeLibrary(hModule);
                     return;
                 }
 

@@ -39,7 +39,7 @@ namespace Autodesk.Aec.PropertyManagement
         public bool AllowNullObjects
         {
             get { return m_allowNullObjects; }
-            set { m_allowNullObjects = true; }
+            set { m_allowNullObjects = value; }
         }
         public bool ComparablePropertiesOnly
         {

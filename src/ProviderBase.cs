@@ -598,13 +598,16 @@ namespace Autodesk.Aec.PropertyManagement
                 if (!m_differencesOnly || !equiv || nullRootObj1 ^ nullRootObj2)
                 {
                     AdditionalProviderPropertyDescriptor propDesc = new AdditionalProviderPropertyDescriptor(additionalProvider);
-                    m_objProps1.PropertyDescriptors.Add(propDesc);
+                    // A descriptor of that name may stand in the list from an earlier collection;
+                    // its values are replaced.
+                    if (!m_objProps1.PropertyDescriptors.Contains(propDesc))
+                        m_objProps1.PropertyDescriptors.Add(propDesc);
                     // Needed because the two sides usually share one list, so the descriptor added
                     // above is often already present.
                     if (!m_objProps2.PropertyDescriptors.Contains(propDesc))
                         m_objProps2.PropertyDescriptors.Add(propDesc);
-                    m_objProps1.PropertyValues.Add(propDesc, additionalProvider);
-                    m_objProps2.PropertyValues.Add(propDesc, null);
+                    m_objProps1.PropertyValues[propDesc] = additionalProvider;
+                    m_objProps2.PropertyValues[propDesc] = null;
                 }
             }
         }

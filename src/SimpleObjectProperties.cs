@@ -90,14 +90,10 @@ namespace Autodesk.Aec.PropertyManagement
 
         protected  HybridDictionary m_propValues = new HybridDictionary();
 
-        /// <summary>
-        /// The setter always stores true, whatever value is passed, so this flag cannot be turned
-        /// off through it.
-        /// </summary>
         public  virtual bool AllowNullObjects
         {
             get { return m_allowNullObjects; }
-            set { m_allowNullObjects = true; }
+            set { m_allowNullObjects = value; }
         }
 
         public virtual string Name

@@ -124,7 +124,7 @@ namespace Autodesk.Aec.PropertyManagement
 
         IObjectProperties objProps = this.objectProperties();
 
-        if(objProps.PropertyDescriptors != null && objProps.PropertyDescriptors.Count > 0)
+        if(objProps != null && objProps.PropertyDescriptors != null && objProps.PropertyDescriptors.Count > 0)
         {
             foreach(IPropertyDescriptor propDesc in objProps.PropertyDescriptors)
             {
@@ -229,6 +229,8 @@ namespace Autodesk.Aec.PropertyManagement
         bool isEquiv = true;
 
         IObjectProperties objProps = this.objectProperties();
+        if(objProps == null)
+            return false;
         foreach(IPropertyDescriptor propDesc in objProps.PropertyDescriptors)
         {
             isEquiv = true;
@@ -656,8 +658,8 @@ namespace Autodesk.Aec.PropertyManagement
 	}
 
 	/// <summary>
-	/// Returns null when nulls are not allowed and either target is null. Callers that read
-	/// PropertyDescriptors from the result then fail.
+	/// Returns null when nulls are not allowed and either target is null: then two null targets
+	/// count as equivalent, and no values are collected.
 	/// </summary>
 	public virtual IObjectProperties objectProperties()
 	{

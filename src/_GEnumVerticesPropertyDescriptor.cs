@@ -46,11 +46,12 @@ namespace Autodesk.Aec.PropertyManagement
         return null;
 
       Point3dCollection verts = new Point3dCollection ();
+      object hopder = null;
       try
       {
         // Late-bound call: a missing method throws MissingMethodException, which the outer catch
         // swallows, leaving an empty collection.
-        object hopder =
+        hopder =
           tObj.GetType ().InvokeMember (
             this.m_strMethod,
             System.Reflection.BindingFlags.InvokeMethod,
@@ -108,6 +109,10 @@ namespace Autodesk.Aec.PropertyManagement
                 {
                   PropertyUtilities.abort (trans);
                 }
+                catch (InvalidCastException )
+                {
+                  PropertyUtilities.abort (trans);
+                }
                 finally
                 {
                   // Runs after commit or abort, so the transaction is disposed on every path.
@@ -128,6 +133,7 @@ namespace Autodesk.Aec.PropertyManagement
       catch (System.Exception ex)
       {
         string strMsg = ex.Message;
+        PropertyUtilities.disposeOfObject(hopder);
       }
 
       // Never null for a non-null object; an empty collection means nothing could be read.

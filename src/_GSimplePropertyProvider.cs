@@ -91,7 +91,7 @@ public abstract class _GSimplePropertyProvider<TPROPERTIES, TTYPE> : SimplePrope
   public virtual bool supportsType(Type type)
   {
     if (SupportSubclassesForValidity)
-      return type.IsSubclassOf(typeof(TTYPE));
+      return type == typeof(TTYPE) || type.IsSubclassOf(typeof(TTYPE));
     return (type == typeof(TTYPE));
   }
 

@@ -113,6 +113,10 @@ public class BuildingBlockTests
         Assert.Null(new RecordFactory().createProvider(null, null, null));
         Assert.IsType<_GGenericPropertyProvider<DictionaryRecord>>(new RecordFamilyFactory().createProvider(mask, null, null));
         Assert.Null(new UnbuildableFactory().createProvider(record, record, new GenericPropertyProvider(record, record)));
+
+        Assert.True(new GeoHandleProvider().supportsType(typeof(Geo)));
+        Assert.True(new GeoHandleProvider().supportsType(typeof(Wall)));
+        Assert.False(new GeoHandleProvider(null, null, null).supportsType(typeof(Wall)));
     }
 
     [Fact]
@@ -134,6 +138,10 @@ public class BuildingBlockTests
         }
         Assert.True(new GeoHandleProvider(m_drawing.FirstId, m_drawing.FirstId, null).arePropertiesEquivalent());
         Assert.False(new GeoHandleProvider(m_drawing.FirstId, ObjectId.Null, null).arePropertiesEquivalent());
+
+        // With null objects disallowed, a missing side collects nothing and two missing sides are equivalent.
+        Assert.False(new GeoHandleProvider(m_drawing.First, null, null) { AllowNullObjects = false }.collectProperties());
+        Assert.True(new GeoHandleProvider(null, null, null) { AllowNullObjects = false }.arePropertiesEquivalent());
     }
 
     [Fact]

@@ -31,6 +31,14 @@ public class GeoHandleProvider : _GSimplePropertyProvider<GeoHandleProperties, G
     {
     }
 
+    /// <summary>
+    /// Supports Geo and the types derived from it.
+    /// </summary>
+    public GeoHandleProvider()
+        : base(true)
+    {
+    }
+
     protected override string getLocalString()
     {
         return "Handles";
@@ -63,6 +71,17 @@ public class PointFactory : _GPropertyProviderFactory<PointProvider, Point3d>
     }
 }
 
+/// <summary>
+/// Builds no provider: the provider type it names has no (object, object, parent) constructor.
+/// </summary>
+public class UnbuildablePointFactory : _GPropertyProviderFactory<GenericPropertyProvider, Point3d>
+{
+    public UnbuildablePointFactory()
+        : base(PropertyCollectionBehaviorType.Override)
+    {
+    }
+}
+
 public class CustomProviderTests
 {
     private readonly Drawing m_drawing = Drawing.Reported();
@@ -86,6 +105,11 @@ public class CustomProviderTests
             Assert.Equal(m_drawing.SecondId.ToString(), "(" + handles.objectPropertiesAt(1).getValue(handle) + ")");
             PointProvider location = Assert.IsType<PointProvider>(provider.objectPropertiesAt(0).getValue(PropertyManagerTests.descriptor(provider, "Location")));
             Assert.False(location.arePropertiesEquivalent());
+
+            // Collected again, once the cached results are gone, the handles are appended once.
+            CacheManager.clearAll();
+            Assert.True(provider.collectProperties());
+            Assert.Same(handles, provider.objectPropertiesAt(0).getValue(provider.PropertyDescriptors.OfType<AdditionalProviderPropertyDescriptor>().Single()));
 
             // Two objects that agree in every property still differ in their appended handles.
             Geo copy = new Geo { Length = 2.5, Description = "Anchor", Shape = GeoShape.Box, StyleId = m_drawing.StyleId };
@@ -115,9 +139,19 @@ public class CustomProviderTests
             manager.unregisterCustomProviderFactory(typeof(GeoHandleFactory));
         }
 
-        AutocadPropertyProvider provider = new PropertyManager().getProperties(m_drawing.FirstId, m_drawing.SecondId);
-        provider.collectProperties();
-        Assert.Empty(provider.PropertyDescriptors.OfType<AdditionalProviderPropertyDescriptor>());
-        Assert.IsType<GenericPropertyProvider>(provider.objectPropertiesAt(0).getValue(PropertyManagerTests.descriptor(provider, "Location")));
+        // An Override factory that builds nothing is passed over.
+        UnbuildablePointFactory unbuildable = new UnbuildablePointFactory();
+        manager.registerCustomProviderFactory(unbuildable);
+        try
+        {
+            AutocadPropertyProvider provider = new PropertyManager().getProperties(m_drawing.FirstId, m_drawing.SecondId);
+            provider.collectProperties();
+            Assert.Empty(provider.PropertyDescriptors.OfType<AdditionalProviderPropertyDescriptor>());
+            Assert.IsType<GenericPropertyProvider>(provider.objectPropertiesAt(0).getValue(PropertyManagerTests.descriptor(provider, "Location")));
+        }
+        finally
+        {
+            manager.unregisterCustomProviderFactory(unbuildable);
+        }
     }
 }

@@ -95,6 +95,11 @@ public class PropertyManagerTests
     {
         PropertyManager manager = new PropertyManager();
         ObjectId copyId = addCopyOfFirst();
+        // Values read before the descriptors fail, and nothing is cached from them.
+        Assert.False(manager.getProperties(m_drawing.SecondId, copyId).collectValues());
+        AutocadPropertyProvider afterFailure = manager.getProperties(m_drawing.SecondId, copyId);
+        Assert.True(afterFailure.collectProperties());
+        Assert.Equal(4.0, afterFailure.objectPropertiesAt(0).getValue(descriptor(afterFailure, "Length")));
         Assert.True(manager.getProperties(m_drawing.FirstId, copyId).arePropertiesEquivalent());
         AutocadPropertyProvider collected = manager.getProperties(m_drawing.FirstId, m_drawing.SecondId);
         collected.collectProperties();
@@ -174,6 +179,10 @@ public class PropertyManagerTests
 
         Assert.True(provider.arePropertiesEquivalent());
         Assert.IsType<CollectionPropertyProvider>(provider.objectPropertiesAt(0).getValue(descriptor(provider, "Names")));
+        // Lists compared on their own, with no owner.
+        CollectionPropertyProvider lists = new CollectionPropertyProvider(new List<string> { "a" }, new List<string> { "b" });
+        Assert.True(lists.collectProperties());
+        Assert.False(lists.arePropertiesEquivalent());
     }
 
     [Fact]
