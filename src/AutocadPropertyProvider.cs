@@ -272,7 +272,7 @@ namespace Autodesk.Aec.PropertyManagement
 		  AutocadObjectProperties objProp2 = m_objProps2 as AutocadObjectProperties;
 
       PropertyProviderManager providerManager = PropertyProviderManager.getInstance();
-      // getInstance never returns null, so the else branch is not taken in the shown code.
+      // getInstance never returns null, so the else branch is not taken.
       if ( providerManager != null )
       {
         // optionally, get any additional providers

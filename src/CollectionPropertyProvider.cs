@@ -14,7 +14,7 @@ public class CollectionPropertyProvider : ProviderBase
   private int m_countObj1 = -1;
   private int m_countObj2 = -1;
 
-  // CONSTRUCTORS ^(function) CollectionPropertyProvider::CollectionPropertyProvider_ctor
+  // CONSTRUCTORS
   public CollectionPropertyProvider()
   {
   }
@@ -54,7 +54,7 @@ public class CollectionPropertyProvider : ProviderBase
   }
 
   //*************************************
-  //* Methods... ^(headers) CollectionPropertyProvider
+  //* Methods...
   //*************************************
   //*
   //* Compares the property values present with each other for equivalence...as defined in this particular class.
@@ -183,5 +183,4 @@ public class CollectionPropertyProvider : ProviderBase
       return false;
     return (obj is IEnumerable);
   }
-  // End^(footer) CollectionPropertyProvider
 }

@@ -149,7 +149,7 @@ public class EnumerationDescriptor : EnumerationItemDescriptor
   }
 
   //*************************************
-  //* External properties ^(properties) EnumerationDescriptor
+  //* External properties
   //*************************************
   public string FullName
   {

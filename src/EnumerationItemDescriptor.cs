@@ -9,14 +9,14 @@ namespace Autodesk.Aec.PropertyManagement;
 public class EnumerationItemDescriptor
 {
   //*
-  //* Protected member data. ^(internals) EnumerationItemDescriptor
+  //* Protected member data.
   //*
   private string m_internalName = string.Empty;
   private string m_localName = string.Empty;
   private string m_localDescription = string.Empty;
 
   //*
-  //* Constructors. ^(function) EnumerationItemDescriptor::EnumerationItemDescriptor_ctor
+  //* Constructors.
   //*
   public EnumerationItemDescriptor()
   {
@@ -74,7 +74,7 @@ public class EnumerationItemDescriptor
   }
 
   //*************************************
-  //* External properties ^(properties) EnumerationItemDescriptor
+  //* External properties
   //*************************************
   //* The name of the item, in English, as defined from the data.
   [XmlAttribute]

@@ -6,7 +6,7 @@ namespace Autodesk.Aec.PropertyManagement;
 public class GenericObjectProperties : PropertiesBase
 {
   //*************************************
-  //* Members/Properties... ^(members) GenericObjectProperties
+  //* Members/Properties...
   //*************************************
   private object m_obj;
 

@@ -47,7 +47,7 @@ public class GenericPropertyProvider : ProviderBase
   }
 
   //*************************************
-  //* Methods... ^(headers) GenericPropertyProvider
+  //* Methods...
   //*************************************
   //*
   //* Compares the property values present with each other for equivalence...as defined in this particular class.

@@ -56,7 +56,7 @@ public class _GCOMPropertyDescriptor<TTYPE, TINTEROPTYPE> : SimplePropertyDescri
 
   private _GCOMPropertyDescriptor() { }
   //*
-  //* Methods... ^(headers) _GCOMPropertyDescriptor
+  //* Methods...
   //*
   protected virtual object getValueInterop(IAcadObject acadObj)
   {
@@ -93,7 +93,7 @@ public class _GCOMPropertyDescriptor<TTYPE, TINTEROPTYPE> : SimplePropertyDescri
   }
 
   //*************************************
-  //* Properties... ^(properties) _GCOMPropertyDescriptor
+  //* Properties...
   //*************************************
   public string Property
   {

@@ -9,7 +9,7 @@ namespace Autodesk.Aec.PropertyManagement;
 public abstract class _GPropertyProviderFactory<TPROVIDERTYPE, TOBJTYPE> : IPropertyProviderFactory
 {
   //***********************************
-  //* Constructors/Destructors ^(function) _GPropertyProviderFactory
+  //* Constructors/Destructors
   //***********************************
   protected _GPropertyProviderFactory()
   {

@@ -203,7 +203,7 @@ public class _GGetVerticesPropertyDescriptorShort<TTYPE> : _GVerticesPropertyDes
 public class _GEnumVerticesPropertyDescriptor<TTYPE> : _GVerticesPropertyDescriptor<TTYPE>
 {
   //*************************************
-  //* Protected Methods ^(headers) _GEnumVerticesPropertyDescriptor<TTYPE>
+  //* Protected Methods
   //*************************************
   protected override Point3dCollection getVertices(TTYPE tObj)
   {
