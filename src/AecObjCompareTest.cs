@@ -414,7 +414,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
     /// Every item is followed by a tab. The last cell of a row goes through WriteLine instead, so
     /// rows have no trailing tab.
     /// </summary>
-    internal void WritItem(StreamWriter sw, object obj) {
+    internal void WriteItem(StreamWriter sw, object obj) {
         sw.Write(obj.ToString());
         sw.Write("\t");
     }
@@ -532,23 +532,23 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             using (StreamWriter sw = new StreamWriter(@"C:\GeneratePropertyXLS.txt")) {
                 // The header has 16 columns: five for the type, then the property columns, with
                 // Category ending the row.
-                WritItem(sw, "Type");
-                WritItem(sw, "FullClass");
-                WritItem(sw, "LocalText");
-                WritItem(sw, "ResourceDll");
-                WritItem(sw, "ResourceId");
+                WriteItem(sw, "Type");
+                WriteItem(sw, "FullClass");
+                WriteItem(sw, "LocalText");
+                WriteItem(sw, "ResourceDll");
+                WriteItem(sw, "ResourceId");
 
-                WritItem(sw, "Property");
-                WritItem(sw, "Description");
-                WritItem(sw, "DisplayName");
-                WritItem(sw, "ResourceDll");
-                WritItem(sw, "ResourceId");
+                WriteItem(sw, "Property");
+                WriteItem(sw, "Description");
+                WriteItem(sw, "DisplayName");
+                WriteItem(sw, "ResourceDll");
+                WriteItem(sw, "ResourceId");
 
-                WritItem(sw, "CompareType");
-                WritItem(sw, "EditorType");
-                WritItem(sw, "ReturnType");
-                WritItem(sw, "UnitType");
-                WritItem(sw, "UsedInCompare");
+                WriteItem(sw, "CompareType");
+                WriteItem(sw, "EditorType");
+                WriteItem(sw, "ReturnType");
+                WriteItem(sw, "UnitType");
+                WriteItem(sw, "UsedInCompare");
                 sw.WriteLine("Category");
                 foreach (string assemblyFilename in assemblyFilenames) {
 
@@ -564,17 +564,17 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
                         if (ClassValidator.isEnumeration(type)) {
                             EnumerationDescriptor enumDescriptor = PropertyUtilities.loadEnumerationDescriptor(type);
                             if (enumDescriptor != null) {
-                                // The two trailing tabs, plus the tab added by WritItem, leave
+                                // The two trailing tabs, plus the tab added by WriteItem, leave
                                 // ResourceDll and ResourceId empty. For example, "Enum", the full
                                 // name and the local name fill the first three columns, two
                                 // columns are blank, and the item name lands in the Property
                                 // column.
                                 string baseText = string.Format("Enum\t{0}\t{1}\t\t", enumDescriptor.FullName, enumDescriptor.LocalName);
                                 foreach (EnumerationItemDescriptor item in enumDescriptor.Enumerations) {
-                                    WritItem(sw, baseText);
-                                    WritItem(sw, item.Name);
-                                    WritItem(sw, item.LocalDescription);
-                                    WritItem(sw, item.LocalName);
+                                    WriteItem(sw, baseText);
+                                    WriteItem(sw, item.Name);
+                                    WriteItem(sw, item.LocalDescription);
+                                    WriteItem(sw, item.LocalName);
                                     sw.WriteLine(item.LocalName);
                                 }
                             }
@@ -582,23 +582,23 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
                             ClassDescriptor classDescriptor = PropertyUtilities.loadClassDescriptor(type);
                             if (classDescriptor != null) {
                                 // The class prefix fills the first five columns itself, so
-                                // WritItem's tab after it starts the Property column.
+                                // WriteItem's tab after it starts the Property column.
                                 string baseText = string.Format("Class\t{0}\t{1}\t{2}\t{3}",
                                     classDescriptor.FullClassName,
                                     classDescriptor.LocalName.LocalText,
                                     classDescriptor.LocalName.ResourceDllName,
                                     classDescriptor.LocalName.ResourceId);
                                 foreach (PropertyDescriptor propertyDescriptor in classDescriptor.LocalizableProperties) {
-                                    WritItem(sw, baseText);
-                                    WritItem(sw, propertyDescriptor.Name);
-                                    WritItem(sw, propertyDescriptor.Description);
-                                    WritItem(sw, propertyDescriptor.DisplayName);
-                                    WritItem(sw, propertyDescriptor.LocalName.ResourceDllName);
-                                    WritItem(sw, propertyDescriptor.LocalName.ResourceId);
-                                    WritItem(sw, propertyDescriptor.CompareType);
-                                    WritItem(sw, propertyDescriptor.EditorType);
-                                    WritItem(sw, propertyDescriptor.ReturnType);
-                                    WritItem(sw, propertyDescriptor.UnitType);
+                                    WriteItem(sw, baseText);
+                                    WriteItem(sw, propertyDescriptor.Name);
+                                    WriteItem(sw, propertyDescriptor.Description);
+                                    WriteItem(sw, propertyDescriptor.DisplayName);
+                                    WriteItem(sw, propertyDescriptor.LocalName.ResourceDllName);
+                                    WriteItem(sw, propertyDescriptor.LocalName.ResourceId);
+                                    WriteItem(sw, propertyDescriptor.CompareType);
+                                    WriteItem(sw, propertyDescriptor.EditorType);
+                                    WriteItem(sw, propertyDescriptor.ReturnType);
+                                    WriteItem(sw, propertyDescriptor.UnitType);
                                     sw.WriteLine(propertyDescriptor.UsedInCompare);
 
                                 }
@@ -607,9 +607,9 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
                                 // When enabled, each proxy row has only four cells.
                                 if (includeMethods) {
                                     foreach (PropertyProxy propertyProxy in classDescriptor.DefaultProperties) {
-                                        WritItem(sw, baseText);
-                                        WritItem(sw, propertyProxy.Method);
-                                        WritItem(sw, propertyProxy.ProxyCompareType);
+                                        WriteItem(sw, baseText);
+                                        WriteItem(sw, propertyProxy.Method);
+                                        WriteItem(sw, propertyProxy.ProxyCompareType);
                                         sw.WriteLine(propertyProxy.DeclaringType);
 
                                     }

@@ -145,7 +145,7 @@ namespace Autodesk.Aec.PropertyManagement
 			if (!(cachedObjProps is AutocadObjectProperties))
 				throw new ArgumentException("cachedObjProps");
 
-			AutocadObjectProperties cachedObjProps1 = cachedObjProps as AutocadObjectProperties;
+			AutocadObjectProperties cachedAutocadProps = cachedObjProps as AutocadObjectProperties;
 
 			this.m_properties = cachedObjProps.PropertyDescriptors;
 			this.m_propValues = cachedObjProps.PropertyValues;
@@ -156,7 +156,7 @@ namespace Autodesk.Aec.PropertyManagement
         parentProps = parentProps.Parent;
       }
 			
-      cachedObjProps1.addCachedTargetObject ( parentProps.TargetObject );
+      cachedAutocadProps.addCachedTargetObject ( parentProps.TargetObject );
 		}
 
 		internal void addCachedTargetObject ( object target )

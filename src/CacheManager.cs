@@ -249,14 +249,14 @@ namespace Autodesk.Aec.PropertyManagement
 		{
 			// The first object's database is preferred. The second is used only when the first id
 			// is null, for example when one side of the comparison is absent.
-			Autodesk.AutoCAD.DatabaseServices.ObjectId aecId = obj1.Id;
-			if (aecId.IsNull)
+			Autodesk.AutoCAD.DatabaseServices.ObjectId objId = obj1.Id;
+			if (objId.IsNull)
 			{
-				aecId = obj2.Id;
+				objId = obj2.Id;
 			}
-			if (!aecId.IsNull)
+			if (!objId.IsNull)
 			{
-				return aecId.Database.BlockTableId;
+				return objId.Database.BlockTableId;
 			}
 			return Autodesk.AutoCAD.DatabaseServices.ObjectId.Null;
 		}

@@ -138,9 +138,9 @@ public class EnumerationDescriptor : EnumerationItemDescriptor
 
     m_enums.Clear();
     string[] names = Enum.GetNames(m_type);
-    foreach (var nName in names)
+    foreach (var name in names)
     {
-      m_enums.Add(new EnumerationItemDescriptor(nName));
+      m_enums.Add(new EnumerationItemDescriptor(name));
     }
     // The list is sorted ordinally by internal name. findMember searches with Equals and does not
     // rely on this order.

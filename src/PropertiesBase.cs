@@ -117,15 +117,15 @@ namespace Autodesk.Aec.PropertyManagement
             if (classDesc != null)
             {
                 m_classDescriptors.Add(classDesc);
-                foreach (IPropertyDescriptor propDesch in classDesc.LocalizableProperties)
+                foreach (IPropertyDescriptor propDesc in classDesc.LocalizableProperties)
                 {
-                    if (!ComparablePropertiesOnly || propDesch.UsedInCompare)
+                    if (!ComparablePropertiesOnly || propDesc.UsedInCompare)
                     {
                         // Contains relies on PropertyProxy.Equals, which compares only Method. Two
                         // descriptors with the same member name therefore count as duplicates, and
                         // the first one added wins.
-                        if (!m_properties.Contains(propDesch))
-                            m_properties.Add(propDesch);
+                        if (!m_properties.Contains(propDesc))
+                            m_properties.Add(propDesc);
                     }
                 }
                 // Default properties are proxies that only name a member. They are resolved

@@ -15,7 +15,7 @@ namespace Autodesk.Aec.PropertyManagement
 			// then add or remove entries without changing the cache. The descriptors themselves
 			// are still shared.
 			m_propDescs = propertyDescriptors.Clone() as ArrayList;
-			m_classHierachy = classHierarchy;
+			m_classHierarchy = classHierarchy;
 		}
 
 		public ArrayList PropertyDescriptors
@@ -32,7 +32,7 @@ namespace Autodesk.Aec.PropertyManagement
 			{
 				// The hierarchy list is returned as is, not copied. Changes made by the caller
 				// alter the cached entry.
-				return m_classHierachy;
+				return m_classHierarchy;
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace Autodesk.Aec.PropertyManagement
 		}
 
 		private ArrayList m_propDescs = new ArrayList();
-		private ArrayList m_classHierachy = new ArrayList();
+		private ArrayList m_classHierarchy = new ArrayList();
 	}
 
 	/// <summary>

@@ -18,9 +18,9 @@ namespace Autodesk.Aec.PropertyManagement
 		/// </summary>
 		public AutocadPropertyProvider getProperties (Autodesk.AutoCAD.DatabaseServices.ObjectId objId1, Autodesk.AutoCAD.DatabaseServices.ObjectId objId2)
 		{
-      Autodesk.Aec.DatabaseServices.ObjectId objId1_1 = new Autodesk.Aec.DatabaseServices.ObjectId (objId1);
-      Autodesk.Aec.DatabaseServices.ObjectId objId2_2 = new Autodesk.Aec.DatabaseServices.ObjectId (objId2);
-			return new AutocadPropertyProvider (objId1_1, objId2_2);
+      Autodesk.Aec.DatabaseServices.ObjectId aecObjId1 = new Autodesk.Aec.DatabaseServices.ObjectId (objId1);
+      Autodesk.Aec.DatabaseServices.ObjectId aecObjId2 = new Autodesk.Aec.DatabaseServices.ObjectId (objId2);
+			return new AutocadPropertyProvider (aecObjId1, aecObjId2);
 		}
 
     public AutocadPropertyProvider getProperties (Autodesk.Aec.DatabaseServices.ObjectId objId1, Autodesk.Aec.DatabaseServices.ObjectId objId2)

@@ -46,12 +46,12 @@ namespace Autodesk.Aec.PropertyManagement
         return null;
 
       Point3dCollection verts = new Point3dCollection ();
-      object hopder = null;
+      object result = null;
       try
       {
         // Late-bound call: a missing method throws MissingMethodException, which the outer catch
         // swallows, leaving an empty collection.
-        hopder =
+        result =
           tObj.GetType ().InvokeMember (
             this.m_strMethod,
             System.Reflection.BindingFlags.InvokeMethod,
@@ -60,9 +60,9 @@ namespace Autodesk.Aec.PropertyManagement
             null
           );
 
-        if (hopder != null)
+        if (result != null)
         {
-          IEnumerator etor = (IEnumerator)hopder;
+          IEnumerator etor = (IEnumerator)result;
           if (etor != null)
           {
             // All ids are gathered before any object is opened, so the enumerator is not advanced
@@ -127,13 +127,13 @@ namespace Autodesk.Aec.PropertyManagement
           }
 
           // try to clean up.
-          PropertyUtilities.disposeOfObject(hopder);
+          PropertyUtilities.disposeOfObject(result);
         }
       }
       catch (System.Exception ex)
       {
         string strMsg = ex.Message;
-        PropertyUtilities.disposeOfObject(hopder);
+        PropertyUtilities.disposeOfObject(result);
       }
 
       // Never null for a non-null object; an empty collection means nothing could be read.
