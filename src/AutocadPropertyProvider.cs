@@ -290,7 +290,6 @@ namespace Autodesk.Aec.PropertyManagement
           customProvider.DifferencesOnly = this.DifferencesOnly;
           customProvider.AllowNullObjects = this.AllowNullObjects;
           customProvider.ComparablePropertiesOnly = this.ComparablePropertiesOnly;
-          customProvider.AllowNullObjects = this.AllowNullObjects;
           
           m_additionalProviders.Add ( customProvider );
         }

@@ -1,5 +1,3 @@
-#pragma warning disable CS8600
-#pragma warning disable CS8602
 namespace Autodesk.Aec.PropertyManagement;
 
 /// <summary>

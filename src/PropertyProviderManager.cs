@@ -302,7 +302,7 @@ namespace Autodesk.Aec.PropertyManagement
     {
       // Only one matching container is removed per type list, and the break stops the foreach
       // before the changed list is enumerated again.
-      System.Collections.IEnumerator etor = (System.Collections.IEnumerator) map.GetEnumerator();
+      System.Collections.IEnumerator etor = map.GetEnumerator();
       ArrayList removalList = new ArrayList();
       while ( etor.MoveNext() )
       {
@@ -338,7 +338,7 @@ namespace Autodesk.Aec.PropertyManagement
     /// <param name="map">IPropertyProviderFactoryList from which to remove the associated Factories</param>
     private void removeFactories ( IPropertyProviderFactory targetFactory, RegisteredFactoryMap map )
     {
-      System.Collections.IEnumerator etor = (System.Collections.IEnumerator) map.GetEnumerator();
+      System.Collections.IEnumerator etor = map.GetEnumerator();
       ArrayList removalList = new ArrayList();
       while ( etor.MoveNext() )
       {

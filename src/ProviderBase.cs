@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using adprops = Autodesk.Aec.PropertyManagement;
 
 namespace Autodesk.Aec.PropertyManagement
 {
@@ -115,7 +114,7 @@ namespace Autodesk.Aec.PropertyManagement
         {
             get { return objectProperties().PropertyDescriptors; }
         }
-        public adprops.IPropertyProvider ParentProvider
+        public IPropertyProvider ParentProvider
         {
             get { return m_parentProvider; }
         }
@@ -477,8 +476,7 @@ namespace Autodesk.Aec.PropertyManagement
         }
         public IObjectProperties objectPropertiesAt(int index)
         {
-            ObjectIndex idx = (ObjectIndex)index;
-            return objectPropertiesAt(idx);
+            return objectPropertiesAt((ObjectIndex)index);
         }
         /// <summary>
         /// Index values 0 and 1 are also the integers accepted by objectAt and objectPropertiesAt.
@@ -518,8 +516,7 @@ namespace Autodesk.Aec.PropertyManagement
             if (rootVal is Autodesk.Aec.DatabaseServices.ObjectId)
             {
                 Autodesk.Aec.DatabaseServices.ObjectId rootId = rootVal as Autodesk.Aec.DatabaseServices.ObjectId;
-                Autodesk.AutoCAD.DatabaseServices.ObjectId id = rootId.Id;
-                return id.IsNull;
+                return rootId.Id.IsNull;
             }
             if (rootVal is Autodesk.AutoCAD.DatabaseServices.ObjectId)
             {
@@ -627,7 +624,6 @@ namespace Autodesk.Aec.PropertyManagement
                         provider.DifferencesOnly = this.DifferencesOnly;
                         provider.AllowNullObjects = this.AllowNullObjects;
                         provider.ComparablePropertiesOnly = this.ComparablePropertiesOnly;
-                        provider.AllowNullObjects = this.AllowNullObjects;
                     }
                 }
                 else
