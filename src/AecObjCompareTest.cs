@@ -25,7 +25,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             // Each provider assembly is loaded from the add-in's own folder at startup, so its
             // types can be resolved before any command runs.
             string fullPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), propertyProvider);
-            Assembly assembly = Assembly.LoadFrom(fullPath);
+            Assembly.LoadFrom(fullPath);
         }
 
     }
@@ -90,11 +90,6 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
         if (obj1.GetType() != obj2.GetType()) {
             return;
         }
-        Assembly assembly = Assembly.GetAssembly(type);
-        string overrideFolder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Properties");
-        string filename = string.Format(@"{0}.{1}.xml", type.Namespace, type.Name);
-        string fullpath = Path.Combine(overrideFolder, filename);
-        Streamer streamer = new Streamer(fullpath);
         ClassDescriptor classDescriptor = PropertyUtilities.loadClassDescriptor(obj1.GetType());
         // Localizable properties are reported first and default properties second; the output
         // follows this order.
@@ -178,8 +173,7 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             // OpenOrCreate creates an empty file when none exists.
             FileStream fs = new FileStream(m_filename, FileMode.OpenOrCreate);
             XmlSerializer deserializer = new XmlSerializer(typeof(ClassDescriptor));
-            ClassDescriptor classDescriptor = new ClassDescriptor();
-            classDescriptor = (ClassDescriptor)deserializer.Deserialize(fs);
+            ClassDescriptor classDescriptor = (ClassDescriptor)deserializer.Deserialize(fs);
             fs.Close();
             return classDescriptor;
         }
@@ -340,7 +334,6 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             // The picked object is used only to find its assembly. Every type in that assembly is
             // documented, not only the type of the picked object.
             Assembly assembly = Assembly.GetAssembly(obj1.GetType());
-            Type type = obj1.GetType();
             Reporter(assembly);
             trans.Commit();
         } catch (Exception ex) {
@@ -399,7 +392,6 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
         try {
             DBObject obj1 = tm.GetObject(firstObjectId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
             Assembly assembly = Assembly.GetAssembly(obj1.GetType());
-            Type type = obj1.GetType();
             ReverseReporter(assembly);
             trans.Commit();
         } catch (Exception ex) {
@@ -686,9 +678,8 @@ public class AecObjCompareTest : Autodesk.AutoCAD.Runtime.IExtensionApplication 
             trans.Dispose();
         }
         // The old time is printed first, although it is measured second.
-        string tmp = string.Format("\nMilliseconds: Old {0} \tNew {1}", 
+        ed.WriteMessage(string.Format("\nMilliseconds: Old {0} \tNew {1}", 
             oldTime.TotalMilliseconds.ToString(),
-            newTime.TotalMilliseconds.ToString());
-        ed.WriteMessage(tmp);
+            newTime.TotalMilliseconds.ToString()));
     }
 }

@@ -261,7 +261,6 @@ namespace Autodesk.Aec.PropertyManagement
                 int index = m_excludedProperties.findMember(mi);
                 if (index < 0)
                     return true;
-                PropertyProxy mixin = m_excludedProperties.DefaultProperties[index] as PropertyProxy;
                 return false;
             }
             return false;

@@ -58,8 +58,7 @@ namespace Autodesk.Aec.PropertyManagement
 			// can then be null or empty.
 			if (isValid(subObject1) || isValid(subObject2))
 			{
-				ClassificationCollectionPropertyProvider newProvider = new ClassificationCollectionPropertyProvider(subObject1, subObject2, parent);
-				return newProvider;
+				return new ClassificationCollectionPropertyProvider(subObject1, subObject2, parent);
 			}
 			return null;
 		}

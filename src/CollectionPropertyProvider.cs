@@ -165,8 +165,7 @@ public class CollectionPropertyProvider : ProviderBase
     // If the two data elements are collections.
     if (isValid(subObject1) || isValid(subObject2))
     {
-      var provider = new CollectionPropertyProvider(subObject1, subObject2, parent);
-      return provider;
+      return new CollectionPropertyProvider(subObject1, subObject2, parent);
     }
     return null;
   }

@@ -77,8 +77,7 @@ public class EnumerationDescriptor : EnumerationItemDescriptor
     using FileStream fs = new FileStream(PropertyUtilities.getStorageName(type), FileMode.Open, FileAccess.Read);
 
     XmlSerializer xs = new XmlSerializer(typeof(EnumerationDescriptor));
-    EnumerationDescriptor result = new EnumerationDescriptor();
-    result = (EnumerationDescriptor)xs.Deserialize(fs);
+    EnumerationDescriptor result = (EnumerationDescriptor)xs.Deserialize(fs);
     fs.Close();
     return result;
   }

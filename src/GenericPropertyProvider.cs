@@ -99,8 +99,7 @@ public class GenericPropertyProvider : ProviderBase
     // If at least one data element can be evaluated by this provider.
     if (subObject1 != null || subObject2 != null)
     {
-      var provider = new GenericPropertyProvider(subObject1, subObject2, parent);
-      return provider;
+      return new GenericPropertyProvider(subObject1, subObject2, parent);
     }
     return null;
   }

@@ -214,8 +214,6 @@ namespace Autodesk.Aec.PropertyManagement
                     hModule = LoadLibraryEx(strResourceName, System.IntPtr.Zero, LOAD_LIBRARY_AS_DATAFILE);
                     if (hModule == System.IntPtr.Zero)
                     {
-                        int retCode = Marshal.GetLastWin32Error();
-                        string errMessage = new System.ComponentModel.Win32Exception(retCode).Message;
                         return;
                     }
                 }
@@ -227,8 +225,6 @@ namespace Autodesk.Aec.PropertyManagement
                 int rc = LoadString(hModule, resId, resBuffer, resBuffer.Capacity+1);
                 if (rc == 0) 
                 {
-                    int retCode = Marshal.GetLastWin32Error();
-                    string errMessage = new System.ComponentModel.Win32Exception(retCode).Message;
                     if (!loaded)
                         FreeLibrary(hModule);
                     return;
@@ -288,7 +284,6 @@ namespace Autodesk.Aec.PropertyManagement
         {
 			try
 			{
-				CultureInfo cI = CultureInfo.InvariantCulture;
 				Regex rx = new Regex(@"\{[0-9]+\}");
 				MatchCollection mc = rx.Matches(text);
 				string aNumber = string.Empty;
@@ -333,7 +328,6 @@ namespace Autodesk.Aec.PropertyManagement
             ArrayList cmpItems = new ArrayList();
 			try
 			{
-				CultureInfo cI = CultureInfo.InvariantCulture;
 				Regex rx = new Regex(@"\{[0-9]+\}");
 				MatchCollection mc = rx.Matches(text);
 				string aNumber = string.Empty;

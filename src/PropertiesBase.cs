@@ -365,8 +365,7 @@ namespace Autodesk.Aec.PropertyManagement
                         // itself.
                         if (propDesc.CompareType == CompareType.Include_NoProperties)
                         {
-                            string compareState = PropertyUtilities.getCompareStateAsString(!nullRootObj, val != null);
-                            val = compareState;
+                            val = PropertyUtilities.getCompareStateAsString(!nullRootObj, val != null);
                         }
                         else if (isValueComplex(val))
                         {

@@ -62,8 +62,7 @@ public class _GCOMPropertyDescriptor<TTYPE, TINTEROPTYPE> : SimplePropertyDescri
   {
     // The property is looked up by name at run time, so a name the object does not expose fails
     // only when this is called.
-    object result = acadObj.GetType().InvokeMember(Property, BindingFlags.GetProperty, null, acadObj, null);
-    return result;
+    return acadObj.GetType().InvokeMember(Property, BindingFlags.GetProperty, null, acadObj, null);
   }
 
   //*

@@ -120,9 +120,8 @@ namespace Autodesk.Aec.PropertyManagement
                 }
               }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-              string strMsg = ex.Message;
             }
           }
 
@@ -130,9 +129,8 @@ namespace Autodesk.Aec.PropertyManagement
           PropertyUtilities.disposeOfObject(result);
         }
       }
-      catch (System.Exception ex)
+      catch (System.Exception)
       {
-        string strMsg = ex.Message;
         PropertyUtilities.disposeOfObject(result);
       }
 

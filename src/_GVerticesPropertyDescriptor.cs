@@ -43,9 +43,7 @@ namespace Autodesk.Aec.PropertyManagement
       if (!(obj is TTYPE)) return null;
       TTYPE tObj = (TTYPE)obj;
       if (tObj == null) return null;
-      Point3dCollection pPoints = getVertices (tObj);
-
-      return pPoints;
+      return getVertices (tObj);
     }
 
     public System.Type supportedClassType()

@@ -50,8 +50,7 @@ public class _GGetVerticesPropertyDescriptorInt<TTYPE> : _GVerticesPropertyDescr
         object result = type.InvokeMember(MethodGet, BindingFlags.InvokeMethod, null, tObj, args);
         if (null != result)
         {
-          var pt = (Point3d)result;
-          points.Add(pt);
+          points.Add((Point3d)result);
         }
       }
     }
@@ -61,9 +60,8 @@ public class _GGetVerticesPropertyDescriptorInt<TTYPE> : _GVerticesPropertyDescr
     catch (TargetInvocationException)
     {
     }
-    catch (Autodesk.AutoCAD.Runtime.Exception e)
+    catch (Autodesk.AutoCAD.Runtime.Exception)
     {
-      ErrorStatus es = e.ErrorStatus;
     }
 
     return points;
@@ -140,8 +138,7 @@ public class _GGetVerticesPropertyDescriptorShort<TTYPE> : _GVerticesPropertyDes
         object result = type.InvokeMember(MethodGet, BindingFlags.InvokeMethod, null, tObj, args);
         if (null != result)
         {
-          var pt = (Point3d)result;
-          points.Add(pt);
+          points.Add((Point3d)result);
         }
       }
     }
@@ -151,9 +148,8 @@ public class _GGetVerticesPropertyDescriptorShort<TTYPE> : _GVerticesPropertyDes
     catch (TargetInvocationException)
     {
     }
-    catch (Autodesk.AutoCAD.Runtime.Exception e)
+    catch (Autodesk.AutoCAD.Runtime.Exception)
     {
-      ErrorStatus es = e.ErrorStatus;
     }
 
     return points;

@@ -79,10 +79,7 @@ namespace Autodesk.AutoCAD.Runtime
         public Exception(ErrorStatus errorStatus)
             : base(errorStatus.ToString())
         {
-            ErrorStatus = errorStatus;
         }
-
-        public ErrorStatus ErrorStatus { get; }
     }
 
     public static class SystemObjects
